@@ -301,7 +301,7 @@ sealed partial class Studio : Form
                   // A selected series entry takes precedence over the typed text. Nothing is added
                   // while a job is running.
                   string selected = series.Text.Trim();
-                  if(working)
+                  if(job.Length>0)
                       return;
                   if(selected.Length > 0) {
                       await AddSeriesAsync(selected);
@@ -361,7 +361,7 @@ sealed partial class Studio : Form
             generate.MinimumSize=new Size(98,32); generate.Margin=new Padding(24,0,2,1);
             // The last toolbar control, the produce button, is passed on so the fitting can work
             // around it.
-            tools.SizeChanged += delegate{ if(tools.Controls.Count>0) FitToolbar(tools,tools.Controls[tools.Controls.Count-1]); };
+            tools.SizeChanged += delegate{ if(tools.Controls.Count>0) tools.PerformLayout(tools.Controls[tools.Controls.Count-1],"Bounds"); };
             panel.Controls.Add(topicBoard);
             panel.Controls.Add(tools);
             panel.Controls.Add(addRow);

@@ -391,6 +391,8 @@ internal sealed partial class Studio : Form {
     private static Button ActionButton(Control bar, string text, Action action) {
         // These three labels get the highlighted style.
         var button = new StudioButton(text, text == "Üret" || text == "Yayınla" || text == "Google ile Oturum Aç");
+        // An int Tag makes it a command that CommandButtons offers for shortcuts.
+        button.Tag = bar.Controls.Count;
         button.Click += (s, e) => action();
         bar.Controls.Add(button);
         return button;

@@ -24,7 +24,7 @@ internal sealed partial class Studio : Form {
     async void dz() {
         // The short delay lets the window finish showing before loading starts.
         await Task.Delay(600);
-        await LoadAsync();
+        await Load();
     }
 
     // Custom vertical scroll line for the preview list; it draws nothing while the icons fit.
@@ -234,7 +234,20 @@ internal sealed partial class Studio : Form {
 
     sealed class Item {
         public Dictionary<string, object> Row;
+        public Dictionary<string, object> Video;
         public string Id { get { return Get(Row, "id"); } }
+        public Item() { }
+        /// <summary>
+        /// Takes the row that lists the item and the row of its rendered video; the preview list
+        /// passes the same row for both.
+        /// </summary>
+        public Item(Dictionary<string, object> row, Dictionary<string, object> video) { Row = row; Video = video; }
+        public string Title { get { return Get(Video ?? Row, "title"); } }
+        public int Width { get { int value; int.TryParse(Get(Video ?? Row, "width"), out value); return value; } }
+        public int Height { get { int value; int.TryParse(Get(Video ?? Row, "height"), out value); return value; } }
+        // A video without a finished render is still being made or remade.
+        public bool IsDraft { get { return !Ready(Video ?? Row); } }
+        public string Number { get { return Get(Row, "number"); } }
         public override string ToString() {
             // Topic wins over series and episode. Status is checked in this order: verified, then
             // ready, then a non-empty error, then waiting.
@@ -281,51 +294,13 @@ internal sealed partial class Studio : Form {
         }
     }
 
-    async void ea() {
-        status.Text = "YouTube'dan yeniden alınıyor...";
-        Cursor = Cursors.WaitCursor;
-        try { await RefreshAsync(); status.Text = "YouTube bilgileri alındı."; }
-        catch(Exception exception) { videos.Items.Clear(); status.Text = Short(exception.Message); }
-        Cursor = Cursors.Default;
-    }
-    async void eb() {
-        BringToFront();
-        statusBanner.BringToFront();
-        status.Text = "Öneri istenerek tükenmek üzere kotanız korunuyor...";
-        // Refresh paints the message immediately, before the await gives control back.
-        status.Refresh();
-        Cursor = Cursors.WaitCursor;
-        try {
-            bool sufficient = await RequestMetadataAsync();
-            await LoadAsync();
-            // The notice flag is only ever set here, never cleared. Once a request succeeds it
-            // stays closed.
-            securityNoticeClosed |= sufficient;
-            status.Text = sufficient ? "Önerilen içerik hesaba kaydedildi." : "Kota 1.600 birimin altında; istek durduruldu, yetersizlik üst uyarısıyla kapatılabilir.";
-        }
-        catch(Exception exception) {
-            status.Text = Short(exception.Message);
-        } finally {
-            Cursor = Cursors.Default;
-        }
-    }
     static void ec() { Open("https://console.cloud.google.com/apis/credentials"); }
-    async void ed() { await LoadPackageAsync(); }
-    async void ee(object s, EventArgs e) {
-        // Approval must finish before the trigger runs; if it throws, the trigger is skipped.
-        try { await ApproveMetadataAsync(); await TriggerNowAsync(); }
-        catch (Exception ex) { status.Text = Short(ex.Message); if(String.Equals(status.Text, "İNTERNET BAĞLANTINIZI KONTROL EDİN.")) security.Visible=true; }
-    }
-    async void ef(object s, EventArgs e) {
-        try { await StopProcessingAsync(); }
-        catch (Exception ex) { status.Text = Short(ex.Message); }
-    }
     /// <summary>
     /// The timer stops first so no tick fires while the backend is being stopped.
     /// </summary>
     void eg(object s, FormClosedEventArgs e) { timer.Stop(); StopBackend(); }
     static bool fk(Dictionary<string, object> row) { return !Flag(row, "onYouTube"); }
-    bool fq(ListViewItem entry) {
+    bool ThumbnailCandidate(ListViewItem entry) {
         Item preview = (Item)entry.Tag;
         // Only ready items whose thumbnail is not yet cached qualify.
         return Ready(preview.Row) && !videoThumbnails.ContainsKey(ThumbnailKey(preview));
@@ -333,7 +308,7 @@ internal sealed partial class Studio : Form {
     /// <summary>
     /// True only for entries at least partly inside the list's visible client area.
     /// </summary>
-    bool fr(ListViewItem entry) { return videos.ClientRectangle.IntersectsWith(entry.Bounds); }
+    bool PreferredThumbnail(ListViewItem entry) { return videos.ClientRectangle.IntersectsWith(entry.Bounds); }
 
     // Custom-painted minimize and close buttons for the borderless window, on a transparent background.
     sealed class WindowControl : Button {
@@ -526,7 +501,6 @@ internal sealed partial class Studio : Form {
     }
 
     // Player control buttons.
-    enum PlayerGlyph { Muted, Playing, Audible, Stopped }
     sealed partial class PlayerIcon : Button {
         readonly PlayerGlyph glyph;
         public bool Muted { get; set; }
@@ -535,8 +509,10 @@ internal sealed partial class Studio : Form {
         /// Lets code run the button's click handlers without a real mouse click.
         /// </summary>
         public void InvokeCommand() { OnClick(EventArgs.Empty); }
-        public PlayerIcon(string name, PlayerGlyph glyph) {
+        public PlayerIcon(string name, PlayerGlyph glyph, bool command) {
             this.glyph = glyph;
+            // A command icon carries an int Tag, so CommandButtons offers it for shortcuts.
+            if (command) Tag = (int)glyph;
             Text = AccessibleName = name;
             Size = new Size(29, 28);
             Margin = new Padding(2, 0, 2, 0);

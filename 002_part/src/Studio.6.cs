@@ -75,6 +75,15 @@ internal sealed partial class Studio : Form
         public int ViewModeIcon { get; set; }
         public bool IsCloudTag { get; set; }
         public float CloudOffset { get; set; }
+        private int wobblePhase;
+        /// <summary>
+        /// The breeze phase, 0 to 119: a cloud tag bobs up and down by up to 2 pixels over one cycle.
+        /// </summary>
+        public int WobblePhase
+        {
+            get { return wobblePhase; }
+            set { wobblePhase = value; CloudOffset = (float)(2 * Math.Sin(value * Math.PI / 60)); }
+        }
         public bool IsAddTag { get; set; }
         public bool UseParentBackground { get; set; }
         public StudioButton(string text, bool primary)

@@ -16,7 +16,7 @@ internal sealed partial class Studio : Form
     /// flight, and false when the call or the refresh throws, with the message shown in the status
     /// bar.
     /// </summary>
-    async Task<bool> Act(string path, Dictionary<string, object> data, string file)
+    async Task<bool> Act(string path, Dictionary<string, object> data = null, string file = null)
     {
         if (actionBusy) return false;
         actionBusy = true;

@@ -14,7 +14,7 @@ FlowLayoutPanel navigation=new FlowLayoutPanel{Dock=DockStyle.Fill,Padding=new P
 List<Panel>tabPages=new List<Panel>();List<StudioButton>tabButtons=new List<StudioButton>();
 ListBox episodes=new ListBox{Dock=DockStyle.Fill};
 Label previewCount=new Label{Dock=DockStyle.Bottom,Height=25,ForeColor=Ink,Text="Toplam 0",TextAlign=ContentAlignment.MiddleLeft,Padding=new Padding(4,0,0,0)};
-Dictionary<string,byte[]>videoThumbnails=new Dictionary<string,byte[]>();
+static Dictionary<string,byte[]>videoThumbnails=new Dictionary<string,byte[]>();
 PreviewList videos=new PreviewList{Dock=DockStyle.Fill,CheckBoxes=true,MultiSelect=true,HideSelection=false,View=View.Details,HeaderStyle=ColumnHeaderStyle.None,ShowItemToolTips=true,FullRowSelect=false};
 SingleLineStatus status=new SingleLineStatus{Dock=DockStyle.Bottom,Height=48,Padding=new Padding(10),AutoEllipsis=true};
 List<KeyValuePair<int,StudioButton>>planButtons=new List<KeyValuePair<int,StudioButton>>();
@@ -81,7 +81,7 @@ var playerClock=new System.Windows.Forms.Timer{Interval=250};
 // check handlers that test it ignore these programmatic changes. When playback reaches the end
 // while marked as playing, the clip is stopped, rewound after 260 ms and restarted, so the preview
 // loops.
-playerClock.Tick+=async delegate{if(updating||seekBar==null||timeLabel==null||!player.NaturalDuration.HasTimeSpan)return;var duration=player.NaturalDuration.TimeSpan;updating=true;seekBar.Value=duration.TotalMilliseconds<=0?0:(int)Math.Min(seekBar.Maximum,player.Position.TotalMilliseconds*seekBar.Maximum/duration.TotalMilliseconds);timeLabel.Text=player.Position.ToString().Substring(0,7)+" / "+duration.ToString().Substring(0,7);updating=false;if(previewPlaying&&player.Position>=duration){player.Stop();playerClock.Stop();previewPlaying=false;await Task.Delay(260);updating=true;seekBar.Value=0;player.Play();previewPlaying=true;playerClock.Start();updating=false;}};
+playerClock.Tick+=async delegate{if(updating||seekBar==null||timeLabel==null||!player.NaturalDuration.HasTimeSpan)return;var duration=player.NaturalDuration.TimeSpan;updating=true;seekBar.Value=duration.TotalMilliseconds<=0?0:(int)Math.Min(seekBar.Maximum,player.Position.TotalMilliseconds*seekBar.Maximum/duration.TotalMilliseconds);timeLabel.Text=FormatPlayerTime(player.Position)+" / "+FormatPlayerTime(duration);updating=false;if(previewPlaying&&player.Position>=duration){player.Stop();playerClock.Stop();previewPlaying=false;await Task.Delay(260);updating=true;seekBar.Value=0;player.Play();previewPlaying=true;playerClock.Start();updating=false;}};
 // Mute state is reapplied on every tick, so previewMuted keeps overriding the player's own mute
 // flag.
 playerClock.Tick+=delegate{player.IsMuted=previewMuted;};
@@ -125,9 +125,12 @@ player.MediaEnded+=delegate{PausePreview();};
 // paused clip can be reset. The update is skipped while controls are being changed
 // programmatically.
 playerClock.Tick+=delegate{if(updating)return;var playing=previewPlaying;playerMenu.Items[0].Enabled=playing;playerMenu.Items[1].Enabled=playing||player.NaturalDuration.HasTimeSpan;};
-pictureInPicture("Ses",PlayerGlyph.Volume,new Action(delegate(){player.IsMuted=!player.IsMuted;}));
+var sound=pictureInPicture("Ses",PlayerGlyph.Sound,new Action(delegate(){previewMuted=!previewMuted;}));
 playback.Controls.Add(videoTime,2,0);
-pictureInPicture("Tam ekran",PlayerGlyph.Fullscreen,new Action(ToggleFullscreen));
+var fullscreen=pictureInPicture("Tam ekran",PlayerGlyph.Fullscreen,new Action(delegate(){ToggleFullscreen(playerPanel);}));
+// Play, sound and fullscreen share the row with the time; pause and restart stay hidden beside it, reachable by shortcut and the context menu.
+playback.Controls.Add(playToggle,0,0);playback.Controls.Add(sound,1,0);playback.Controls.Add(fullscreen,3,0);pause.Visible=restart.Visible=false;controlsRow.Controls.AddRange(new Control[]{pause,restart});
+seekBar=seek;timeLabel=videoTime;playerClock.Tick+=delegate{playToggle.Playing=previewPlaying;sound.Muted=previewMuted;playToggle.Invalidate();sound.Invalidate();};playerClock.Start();
 ActionButton(actions,"CapCut dosyaları",new Action(OpenAssets));
 ActionButton(actions,"CapCut MP4 yükle",async delegate(){try{if(!File.Exists(Path.Combine(Setting(StudioSettings.Ffmpeg),"file-manager-tool.exe")))throw new InvalidOperationException("CapCut MP4 yükleme bileşeni bulunamadı.");if(String.IsNullOrWhiteSpace(StudioMedia.token))throw new InvalidOperationException("Sosyal medya bağlantısı artık kişisel CapCut kimliği kullanmadan çalışır. CapCut API temel bilgileriyle bağlanıp aynı laptop CapCut'iyle eşleştirdikten sonra kullanın.");SetStudioStatus("CapCut MP4 yükleme özelliği geçici olarak kapatıldı.");}catch(Exception error){SetStudioStatus("CapCut MP4 yüklenemedi. "+Problem(error));}});
 ActionButton(actions,"Yeniden Oluştur",async delegate(){try{await StartCommand("prepare",videos.SelectedIndices.Count==1?((Item)videos.SelectedItems[0].Tag).Id:"","Yeniden oluşturuluyor");}catch(Exception error){SetStudioStatus("Yeniden oluşturulamadı. "+Problem(error)+" İnternet bağlantısı ve API kotanı kontrol et.");}});
@@ -202,7 +205,7 @@ label.Dock=DockStyle.Fill;label.BackColor=Color.Transparent;label.AutoSize=false
 card.Controls.Add(label);apiStatuses.Controls.Add(card,statusIndex,0);
 label.Font=new Font("Segoe UI",8.5f);label.Padding=new Padding(19,0,2,0);label.TextAlign=ContentAlignment.MiddleLeft;
 label.Paint+=delegate(object sender,PaintEventArgs args){
-string text=(label.Text??"").TrimStart();
+string text=(label.Text??"").Substring((label.Text??"").IndexOf('\n')+1).TrimStart();
 // The dot colour depends on an ordinal prefix of the status text: "Tamam." is green, "Kapalı." is
 // red, and anything else, including empty text, is yellow.
 Color dot=text.StartsWith("Tamam.",StringComparison.Ordinal)?StudioStatusGreen:text.StartsWith("Kapalı.",StringComparison.Ordinal)?StudioStatusRed:StudioStatusYellow;

@@ -1,0 +1,5 @@
+internal sealed partial class Studio
+{
+    // Bundled tools whose folder Setting returns.
+    enum StudioSettings { Ffmpeg }
+}
