@@ -317,6 +317,8 @@ sealed partial class Studio : Form
             addRow.Controls.SetChildIndex(field,0);
             var emptyTopicHint = new Label{Text="Başlamak için bir etiket ekle", Dock=DockStyle.Fill, Font=new Font("Segoe UI Semibold", 11), ForeColor=Ink, BackColor=Color.Transparent, TextAlign=ContentAlignment.MiddleCenter};
             topicViewport.Controls.Add(emptyTopicHint); emptyTopicHint.BringToFront();
+            // The hint stands over the cloud only while it has no tags.
+            seriesTiles.Layout += delegate { emptyTopicHint.Visible = seriesTiles.Controls.Count == 0; };
             seriesTiles.Layout += delegate(object sender, LayoutEventArgs e)
                { if(e.AffectedProperty=="Bounds") ArrangeClouds(); };
             topicViewport.SizeChanged += delegate(object sender, EventArgs e)

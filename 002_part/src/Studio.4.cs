@@ -58,8 +58,9 @@ internal sealed partial class Studio : Form {
         // An unchanged location neither touches cloudLocations nor causes a repaint.
         if (cloud.Location == location) return;
         Rectangle old = cloud.Bounds;
-        cloud.Location = location;
+        // The spot is remembered first, so a layout that the move raises keeps the tile there.
         cloudLocations[cloud.Text] = location;
+        cloud.Location = location;
         Rectangle repaint = Rectangle.Union(old, cloud.Bounds);
         repaint.Inflate(2, 2);
         // Passing true repaints child controls that lie inside the area as well.

@@ -129,7 +129,7 @@ var sound=pictureInPicture("Ses",PlayerGlyph.Sound,new Action(delegate(){preview
 playback.Controls.Add(videoTime,2,0);
 var fullscreen=pictureInPicture("Tam ekran",PlayerGlyph.Fullscreen,new Action(delegate(){ToggleFullscreen(playerPanel);}));
 // Play, sound and fullscreen share the row with the time; pause and restart stay hidden beside it, reachable by shortcut and the context menu.
-playback.Controls.Add(playToggle,0,0);playback.Controls.Add(sound,1,0);playback.Controls.Add(fullscreen,3,0);pause.Visible=restart.Visible=false;controlsRow.Controls.AddRange(new Control[]{pause,restart});
+foreach(var icon in new[]{playToggle,sound,fullscreen}){icon.Margin=Padding.Empty;icon.Dock=DockStyle.Fill;}playback.Controls.Add(playToggle,0,0);playback.Controls.Add(sound,1,0);playback.Controls.Add(fullscreen,3,0);pause.Visible=restart.Visible=false;controlsRow.Controls.AddRange(new Control[]{pause,restart});
 seekBar=seek;timeLabel=videoTime;playerClock.Tick+=delegate{playToggle.Playing=previewPlaying;sound.Muted=previewMuted;playToggle.Invalidate();sound.Invalidate();};playerClock.Start();
 ActionButton(actions,"CapCut dosyaları",new Action(OpenAssets));
 ActionButton(actions,"CapCut MP4 yükle",async delegate(){try{if(!File.Exists(Path.Combine(Setting(StudioSettings.Ffmpeg),"file-manager-tool.exe")))throw new InvalidOperationException("CapCut MP4 yükleme bileşeni bulunamadı.");if(String.IsNullOrWhiteSpace(StudioMedia.token))throw new InvalidOperationException("Sosyal medya bağlantısı artık kişisel CapCut kimliği kullanmadan çalışır. CapCut API temel bilgileriyle bağlanıp aynı laptop CapCut'iyle eşleştirdikten sonra kullanın.");SetStudioStatus("CapCut MP4 yükleme özelliği geçici olarak kapatıldı.");}catch(Exception error){SetStudioStatus("CapCut MP4 yüklenemedi. "+Problem(error));}});
@@ -244,6 +244,8 @@ apiStatuses.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args)
 foreach(Label statusChanged in apiLabels)statusChanged.TextChanged+=new EventHandler(delegate(object sender,EventArgs args){((Control)sender).Invalidate();});
 apiBody.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
 sepet.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
+// Long status text makes the status row grow to the tallest wrapped text, and the card with it.
+foreach(Label statusText in apiLabels)statusText.TextChanged+=delegate{apiStatuses.Height=Math.Max(58,apiLabels.Max(label=>TextRenderer.MeasureText(label.Text,label.Font,new Size(Math.Max(1,label.Width-label.Padding.Horizontal),0),TextFormatFlags.WordBreak).Height+label.Padding.Vertical+13));sizeApiCard();};
 fitStatusCards();
 InstallYouTubePanel();
 InstallTopicPanel(work);
