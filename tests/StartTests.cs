@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -12,18 +13,53 @@ public class StartTests
         Profile.NewRoot();
         var message = Ui.Run(() =>
         {
-            using (var login = (Form)Window.Studio.GetMethod("LoginWindow", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null))
+            using (var login = (Form)Window.Studio.GetMethod("LoginWindow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null))
             {
                 login.Show();
-                var boxes = login.Controls[0].Controls[0].Controls.OfType<TextBox>().ToArray();
+                var fields = login.Controls[0].Controls[0];
+                var boxes = fields.Controls.OfType<TextBox>().ToArray();
                 boxes[0].Text = "ABCD-1234-EFGH-5678";
                 boxes[1].Text = "parola";
-                login.Controls[0].Controls[0].Controls.OfType<Button>().Single().PerformClick();
-                return login.Controls[0].Controls[0].Controls.OfType<Label>().Last().Text;
+                fields.Controls.OfType<Button>().Single().PerformClick();
+                Assert.Equal(DialogResult.None, login.DialogResult);
+                return fields.Controls.OfType<Label>().Last().Text;
             }
         });
         Assert.Equal("Lütfen lisans anahtarınızı giriniz.", message);
         Assert.False(File.Exists(Path.Combine(StudioProfile.Root, "profile.dat")));
+        Assert.False(File.Exists(Path.Combine(StudioProfile.Root, ".env")));
+    }
+
+    [Fact]
+    public void LicenceDigestIgnoresCaseAndSpacingButNotLetters()
+    {
+        Assert.Equal(StudioProfile.LicenseDigest("AB CD"), StudioProfile.LicenseDigest("  ab \t cd "));
+        Assert.NotEqual(StudioProfile.LicenseDigest("AB CD"), StudioProfile.LicenseDigest("ABCD"));
+        Assert.Matches("^[0-9a-f]{64}$", StudioProfile.LicenseDigest("AB CD"));
+        Assert.False(StudioProfile.ValidLicense(StudioProfile.LicenseDigest("AB CD")));
+    }
+
+    [Fact]
+    public void PasswordMustMatchTheSavedProfile()
+    {
+        var salt = Enumerable.Range(1, 16).Select(value => (byte)value).ToArray();
+        var derive = typeof(StudioProfile).GetMethod("Derive", BindingFlags.Static | BindingFlags.NonPublic);
+        var profile = salt.Concat((byte[])derive.Invoke(null, new object[] { "doğru parola", salt })).Concat(new byte[64]).ToArray();
+        Assert.True(StudioProfile.Matches("doğru parola", profile));
+        Assert.False(StudioProfile.Matches("yanlış parola", profile));
+        Assert.False(StudioProfile.Matches("doğru parola", profile.Take(111).ToArray()));
+        Assert.False(StudioProfile.Matches("doğru parola", null));
+    }
+
+    [Fact]
+    public void UnreadableOrOversizedProfileCountsAsNone()
+    {
+        Profile.NewRoot();
+        var path = Path.Combine(StudioProfile.Root, "profile.dat");
+        File.WriteAllBytes(path, new byte[112]);
+        Assert.Null(StudioProfile.Read());
+        File.WriteAllBytes(path, new byte[5000]);
+        Assert.Null(StudioProfile.Read());
     }
 
     [Fact]
@@ -33,7 +69,8 @@ public class StartTests
         {
             Assert.StartsWith(".env · Okundu · ", Ui.Run(() => window.Field<Label>("envText").Text));
             Assert.Equal("Hazır.", window.Status);
-            Assert.True(window.Field<Timer>("timer").Enabled);
+            Assert.True(Ui.Run(() => window.Field<Timer>("timer").Enabled));
+            Assert.False(window.Field<System.Diagnostics.Process>("backend").HasExited);
         }
     }
 }
