@@ -206,8 +206,8 @@ card.Controls.Add(label);apiStatuses.Controls.Add(card,statusIndex,0);
 label.Font=new Font("Segoe UI",8.5f);label.Padding=new Padding(19,0,2,0);label.TextAlign=ContentAlignment.MiddleLeft;
 label.Paint+=delegate(object sender,PaintEventArgs args){
 string text=(label.Text??"").Substring((label.Text??"").IndexOf('\n')+1).TrimStart();
-// The dot colour depends on an ordinal prefix of the status text: "Tamam." is green, "Kapalı." is
-// red, and anything else, including empty text, is yellow.
+// The dot colour depends on an ordinal prefix of the status line under the card's name: "Tamam."
+// is green, "Kapalı." is red, and anything else, including empty text, is yellow.
 Color dot=text.StartsWith("Tamam.",StringComparison.Ordinal)?StudioStatusGreen:text.StartsWith("Kapalı.",StringComparison.Ordinal)?StudioStatusRed:StudioStatusYellow;
 args.Graphics.SmoothingMode=SmoothingMode.AntiAlias;int diameter=13,dotLeft=5,dotTop=(label.Height-diameter)/2;
 using(var fill=new SolidBrush(dot))args.Graphics.FillEllipse(fill,dotLeft,dotTop,diameter,diameter);
