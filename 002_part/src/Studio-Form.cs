@@ -116,7 +116,7 @@ internal sealed partial class Studio : System.Windows.Forms.Form {
  /// </summary>
  static string ThumbnailKey(Item item){return item.Id+":"+Get(item.Row,"revision");}
  void ApplyVideoThumbnail(System.Windows.Forms.ListViewItem entry){var item=(Item)entry.Tag;var key=ThumbnailKey(item);byte[] bytes;if(!videoThumbnails.TryGetValue(key,out bytes)||bytes==null){entry.ImageKey="placeholder";return;}
-  var images=videos.LargeImageList;if(!images.Images.ContainsKey(key)){using(var stream=new System.IO.MemoryStream(bytes))using(var image=new System.Drawing.Bitmap(stream)){images.Images.Add(key,image);}}entry.ImageKey=key;}
+  var images=videos.LargeImageList;if(!images.Images.ContainsKey(key)){using(var stream=new System.IO.MemoryStream(bytes))using(var image=new System.Drawing.Bitmap(stream)){images.Images.Add(key,new System.Drawing.Bitmap(image));}}entry.ImageKey=key;}
  async System.Threading.Tasks.Task LoadNextVideoThumbnail(){
   // Each call loads at most one missing thumbnail. It returns after applying it to a list entry,
   // so each refresh adds one more. The selected entry's bytes are cached but not applied, and the
