@@ -150,7 +150,9 @@ internal sealed partial class Studio : System.Windows.Forms.Form {
   // The key includes revision and photoCount, so a re-render or a changed scene picture reloads
   // the file even when the Id is the same.
   var key=item.Id+":"+Get(item.Row,"revision")+":"+Get(item.Row,"photoCount");if(key!=displayed){previewPlaying=false;player.Close();player.Source=new System.Uri(System.IO.Path.Combine(Assets(item),"short.mp4"));displayed=key;}if(play){player.Play();previewPlaying=true;}videoHost.Show();}
- static void Open(string path){if(path.Length>0)System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path){UseShellExecute=true});}
+ // Mono off Windows cannot shell-open an address or a folder (it reports the file missing), so there
+ // xdg-open opens it.
+ static void Open(string path){if(path.Length>0)System.Diagnostics.Process.Start(System.Environment.OSVersion.Platform==System.PlatformID.Unix?new System.Diagnostics.ProcessStartInfo("xdg-open","\""+path+"\""){UseShellExecute=false}:new System.Diagnostics.ProcessStartInfo(path){UseShellExecute=true});}
  /// <summary>
  /// actionBusy blocks a second sign-in while one is running. The finally block always re-enables
  /// the buttons through Buttons().
