@@ -79,33 +79,28 @@ public class PreviewTests
     }
 
     [Fact]
-    public void ThumbnailsAreReadWithFfmpegAndAFailedReadKeepsThePlaceholder()
+    public void TheIconViewReadsEachThumbnailWithFfmpegOnItsOwnAndAFailedReadKeepsThePlaceholder()
     {
         using (var window = new Window())
         {
             window.Produce("Kedi", "Köpek");
             var thumbnails = window.Field<Dictionary<string, byte[]>>("videoThumbnails");
-            var ffmpeg = Environment.GetEnvironmentVariable("FFMPEG");
             Func<string[]> keys = () => window.Videos.Items.Cast<ListViewItem>().Select(entry => entry.ImageKey).ToArray();
+            Assert.Equal(new[] { "placeholder", "placeholder" }, Ui.Run(keys));
+            window.Press(1, "Simge");
+            Ui.WaitFor(() => keys().SequenceEqual(new[] { "v2:1", "v1:1" }), "iki küçük resim");
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, Ui.Run(() => thumbnails["v1:1"].Take(4).ToArray()));
+            Assert.Equal(48, Ui.Run(() => window.Videos.LargeImageList.Images["v1:1"].Width));
+
+            var ffmpeg = Environment.GetEnvironmentVariable("FFMPEG");
             try
             {
                 Environment.SetEnvironmentVariable("FFMPEG", "/bin/false");
                 Ui.Run(() => thumbnails.Clear());
-                window.Call("RefreshState");
-                Ui.WaitFor(() => thumbnails.ContainsKey("v2:1"), "başarısız okuma");
-                Assert.Null(Ui.Run(() => thumbnails["v2:1"]));
+                Ui.WaitFor(() => thumbnails.Count == 2 && thumbnails.Values.All(data => data == null), "başarısız okumalar");
                 Assert.Equal(new[] { "placeholder", "placeholder" }, Ui.Run(keys));
             }
             finally { Environment.SetEnvironmentVariable("FFMPEG", ffmpeg); }
-
-            Ui.Run(() => thumbnails.Clear());
-            window.Call("RefreshState");
-            Ui.WaitFor(() => keys()[0] == "v2:1", "ilk küçük resim");
-            Assert.Equal("placeholder", Ui.Run(() => keys()[1]));
-            window.Call("RefreshState");
-            Ui.WaitFor(() => keys()[1] == "v1:1", "ikinci küçük resim");
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, Ui.Run(() => thumbnails["v1:1"].Take(4).ToArray()));
-            Assert.Equal(48, Ui.Run(() => window.Videos.LargeImageList.Images["v1:1"].Width));
         }
     }
 

@@ -257,6 +257,8 @@ Shown+=async delegate{await Load();await Refresh();};
 // Timer refreshes are skipped while controls are being updated or after the form is disposed, so
 // they do not act on half-built state.
 timer.Tick+=async delegate{if(updating||IsDisposed)return;await Refresh();};
+// Each tick reads at most one missing thumbnail while the icon view shows, so they come in without an action.
+timer.Tick+=async delegate{await LoadThumbnail();};
 // The backend is stopped together with the timer, so no refresh runs against it after close.
 FormClosed+=delegate{timer.Stop();StopBackend();};
 }
