@@ -78,6 +78,8 @@ sealed class Window : IDisposable
         if (prepare != null) prepare(Root);
         Form = Ui.Run(() =>
         {
+            // The thumbnail cache is static, so what an earlier test read is dropped with its profile.
+            ((Dictionary<string, byte[]>)Studio.GetField("videoThumbnails", Members).GetValue(null)).Clear();
             var studio = (Form)Studio.GetMethod("Start", Members).Invoke(null, null);
             studio.Show();
             return studio;

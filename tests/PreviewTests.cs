@@ -83,10 +83,8 @@ public class PreviewTests
     {
         using (var window = new Window())
         {
-            // The cache is static, so thumbnails read by an earlier test in this process are dropped.
-            var thumbnails = window.Field<Dictionary<string, byte[]>>("videoThumbnails");
-            Ui.Run(() => thumbnails.Clear());
             window.Produce("Kedi", "Köpek");
+            var thumbnails = window.Field<Dictionary<string, byte[]>>("videoThumbnails");
             Func<string[]> keys = () => window.Videos.Items.Cast<ListViewItem>().Select(entry => entry.ImageKey).ToArray();
             Assert.Equal(new[] { "placeholder", "placeholder" }, Ui.Run(keys));
             window.Press(1, "Simge");
