@@ -105,7 +105,7 @@ internal sealed partial class Studio : Form
             using (var path = Rounded(new Rectangle(2, y + 1, 14, 14), 6))
             using (var pen = new Pen(Color.FromArgb(242, 112, 171), 1.5F))
             {
-                graphics.DrawPath(pen, path); graphics.DrawEllipse(pen, 6, y + 5, 6, 6); graphics.FillEllipse(pen.Brush, 12, y + 4, 2, 2);
+                graphics.DrawPath(pen, path); graphics.DrawEllipse(pen, 6, y + 5, 6, 6); using (var dot = pen.Brush) graphics.FillEllipse(dot, 12, y + 4, 2, 2);
             }
         }
         else

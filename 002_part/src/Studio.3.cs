@@ -229,12 +229,17 @@ sealed partial class Studio : Form
              // Only images from this host are loaded. Any other URL leaves the picture box empty.
              if(!url.StartsWith("https://i.ytimg.com/", StringComparison.OrdinalIgnoreCase))
                     return;
+             // A failed download or unreadable image data leaves the picture box empty as well.
+             try
+               {
                 using(WebClient client = new WebClient())
                   {
                     byte[] bytes = await client.DownloadDataTaskAsync(new Uri(url));
                     using(MemoryStream stream = new MemoryStream(bytes))
+                    using(Image loaded = Image.FromStream(stream))
                     {
-                        Image image = Image.FromStream(stream);
+                        // The image is copied, because GDI+ reads its stream for as long as it lives.
+                        Image image = new Bitmap(loaded);
                         // The download can finish after the list was rebuilt and this box
                         // disposed. In that case the image is freed instead of being assigned.
                         if(thumbnail.IsDisposed)
@@ -243,6 +248,9 @@ sealed partial class Studio : Form
                            thumbnail.Image = image;
                     }
                 }
+               }
+             catch(Exception)
+               { }
           }
       Panel PreviewCard(string name, Control content)
          {
@@ -348,7 +356,8 @@ sealed partial class Studio : Form
                   // The underline runs from the left padding to the end of the last period button,
                   // shifted by the toolbar's horizontal scroll.
                   int right=period.Right+tools.Padding.Right-tools.HorizontalScroll.Value;
-                  e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(70,CorelGold)), tools.Padding.Left, tools.ClientSize.Height-2, Math.Max(0,right-tools.Padding.Left), 1);
+                  using(var underline=new SolidBrush(Color.FromArgb(70,CorelGold)))
+                     e.Graphics.FillRectangle(underline, tools.Padding.Left, tools.ClientSize.Height-2, Math.Max(0,right-tools.Padding.Left), 1);
                };
             ActionButton(tools,"Hepsini Seç",delegate{foreach(string item in series.Items) selectedSeries.Add(item);RenderSeries();});
             ActionButton(tools,"Seçimi Kaldır",delegate{selectedSeries.Clear();RenderSeries();});
