@@ -44,10 +44,10 @@ internal sealed partial class Studio : Form
             job = Get(state, "job"); youtubeConfigured = Flag(state, "youtubeConfigured");
             // The status bar changes only when the server status changes, and an empty status
             // leaves the last message visible.
-            if (Get(state, "status") != GetLastStatus)
+            if (Get(state, "status") != lastStatus)
             {
-                GetLastStatus = Get(state, "status");
-                if (GetLastStatus.Length > 0) status.Text = GetLastStatus;
+                lastStatus = Get(state, "status");
+                if (lastStatus.Length > 0) status.Text = lastStatus;
             }
             date.Text = "Önceki yayın gecesi · " + Get(state, "previous"); UpdateIndicators(state); UpdateYouTubePanel(state);
             channel.Text = Flag(state, "connected") ? "YouTube\n" + Get(state, "channel") : "YouTube kanalı bağlanmadı.";
@@ -68,7 +68,7 @@ internal sealed partial class Studio : Form
             {
                 fingerprint = fp;
                 var oldEpisode = episodes.SelectedItem as Item;
-                var id = SelectedVideo();
+                var previous = SelectedVideo();
                 // The updating flag marks the clear and refill below, so selection-change handlers
                 // can tell it apart from a user click.
                 updating = true;
@@ -80,13 +80,13 @@ internal sealed partial class Studio : Form
                 // Rows are listed in reverse server order, and only those not yet uploaded.
                 foreach (var row in rows.Reverse<Dictionary<string, object>>().Where(row => !Flag(row, "onYouTube")))
                 {
-                    var entry = new Item { Row = row };
+                    var item = new Item { Row = row };
                     // An empty title falls back to the item's own display text.
-                    var fileTitle = Get(row, "title"); var videoName = fileTitle.Length > 0 ? fileTitle : entry.ToString();
-                    var item = new ListViewItem(videoName, 0) { Tag = entry, Checked = selection.Contains(entry.Id), ToolTipText = entry.ToString() };
-                    videos.Items.Add(item);
-                    ApplyVideoThumbnail(item);
-                    if (id != null && id.Id == entry.Id) { item.Selected = true; item.Focused = true; }
+                    var fileTitle = Get(row, "title"); var videoName = fileTitle.Length > 0 ? fileTitle : item.ToString();
+                    var entry = new ListViewItem(videoName, 0) { Tag = item, Checked = selection.Contains(item.Id), ToolTipText = item.ToString() };
+                    videos.Items.Add(entry);
+                    ApplyVideoThumbnail(entry);
+                    if (previous != null && previous.Id == item.Id) { entry.Selected = true; entry.Focused = true; }
                 }
                 SelectItem(episodes, oldEpisode);
                 ShowDetails(SelectedVideo(), details);
@@ -151,14 +151,14 @@ internal sealed partial class Studio : Form
     }
     async Task Replace()
     {
-        var id = SelectedVideo();
-        if (id == null || !Ready(id.Row)) return;
+        var item = SelectedVideo();
+        if (item == null || !Ready(item.Row)) return;
         using (var picker = new OpenFileDialog { Filter = "MP4|*.mp4" })
         {
             if (picker.ShowDialog() != DialogResult.OK) return;
             // The preview is closed and its source cleared before the replacement is sent.
             player.Close(); player.Source = null; displayed = ""; previewPlaying = false;
-            await Act("/api/capcut?id=" + id.Id, null, picker.FileName);
+            await Act("/api/capcut?id=" + item.Id, null, picker.FileName);
         }
     }
     async Task ReplaceYouTubeImage()

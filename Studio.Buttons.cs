@@ -30,8 +30,8 @@ internal sealed partial class Studio : Form
     {
         // A Play button shows the Pause glyph while Playing is set, so one button toggles without
         // changing its glyph.
-        PlayerGlyph id = glyph == PlayerGlyph.Play && Playing ? PlayerGlyph.Pause : glyph;
-        switch (id)
+        PlayerGlyph shown = glyph == PlayerGlyph.Play && Playing ? PlayerGlyph.Pause : glyph;
+        switch (shown)
         {
             case PlayerGlyph.Play:
                 graphics.FillPolygon(brush, new[] { new Point(5, 2), new Point(17, 10), new Point(5, 18) });
@@ -131,11 +131,11 @@ internal sealed partial class Studio : Form
             // unchanged.
             if (!IsCloudTag || Width < 60 || Height < 42) return;
             using (GraphicsPath path = CloudShape())
-            using (Pen bridge = new Pen(Color.White, 3f))
+            using (Pen widening = new Pen(Color.White, 3f))
             {
                 // The path is widened by a 3-pixel pen and unioned in, so the clip region covers
                 // the anti-aliased border and is not cut along the outline.
-                Region region = new Region(path); path.Widen(bridge); region.Union(path);
+                Region region = new Region(path); path.Widen(widening); region.Union(path);
                 // Assigning a new Region does not free the old one, so it is disposed here to
                 // avoid leaking a GDI handle on every resize.
                 Region old = Region; Region = region; if (old != null) old.Dispose();
@@ -274,19 +274,19 @@ internal sealed partial class Studio : Form
                 if (IsPlanProduce || Text == "Sil")
                 {
                     int startX = 10, centerY = Height / 2;
-                    using (Pen diamond = new Pen(Text == "Sil" ? border : fore, 1.3f))
+                    using (Pen icon = new Pen(Text == "Sil" ? border : fore, 1.3f))
                     {
                         if (IsPlanProduce)
                         {
-                            graphics.DrawPolygon(diamond, new[] { new Point(startX, centerY), new Point(startX + 5, centerY - 5), new Point(startX + 10, centerY), new Point(startX + 5, centerY + 5) });
-                            graphics.DrawLine(diamond, startX + 12, centerY - 7, startX + 12, centerY - 2);
-                            graphics.DrawLine(diamond, startX + 10, centerY - 5, startX + 14, centerY - 5);
+                            graphics.DrawPolygon(icon, new[] { new Point(startX, centerY), new Point(startX + 5, centerY - 5), new Point(startX + 10, centerY), new Point(startX + 5, centerY + 5) });
+                            graphics.DrawLine(icon, startX + 12, centerY - 7, startX + 12, centerY - 2);
+                            graphics.DrawLine(icon, startX + 10, centerY - 5, startX + 14, centerY - 5);
                         }
                         else
                         {
-                            graphics.DrawRectangle(diamond, startX + 2, centerY - 3, 7, 8);
-                            graphics.DrawLine(diamond, startX, centerY - 5, startX + 11, centerY - 5);
-                            graphics.DrawLine(diamond, startX + 4, centerY - 7, startX + 7, centerY - 7);
+                            graphics.DrawRectangle(icon, startX + 2, centerY - 3, 7, 8);
+                            graphics.DrawLine(icon, startX, centerY - 5, startX + 11, centerY - 5);
+                            graphics.DrawLine(icon, startX + 4, centerY - 7, startX + 7, centerY - 7);
                         }
                     }
                     // The text area moves 12 pixels right so the centred caption does not overlap

@@ -21,7 +21,7 @@ internal sealed partial class Studio : Form {
     static readonly Icon StudioIcon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
 
 
-    async void dz() {
+    async void LoadAfterDelay() {
         // The short delay lets the window finish showing before loading starts.
         await Task.Delay(600);
         await Load();
@@ -294,12 +294,12 @@ internal sealed partial class Studio : Form {
         }
     }
 
-    static void ec() { Open("https://console.cloud.google.com/apis/credentials"); }
+    static void OpenGoogleCloud() { Open("https://console.cloud.google.com/apis/credentials"); }
     /// <summary>
     /// The timer stops first so no tick fires while the backend is being stopped.
     /// </summary>
-    void eg(object s, FormClosedEventArgs e) { timer.Stop(); StopBackend(); }
-    static bool fk(Dictionary<string, object> row) { return !Flag(row, "onYouTube"); }
+    void StopOnClose(object s, FormClosedEventArgs e) { timer.Stop(); StopBackend(); }
+    static bool NotOnYouTube(Dictionary<string, object> row) { return !Flag(row, "onYouTube"); }
     bool ThumbnailCandidate(ListViewItem entry) {
         Item preview = (Item)entry.Tag;
         // Only ready items whose thumbnail is not yet cached qualify.

@@ -57,13 +57,13 @@ sealed partial class Studio : Form
                 // DrawLines needs at least two points, and the x step divides by Length-1.
                 if(youtubeViewRates.Length < 2)
                     return;
-                double horizontalMaximum = Math.Max(1, youtubeViewRates.Max());
+                double highestRate = Math.Max(1, youtubeViewRates.Max());
                 float bottom = youtubeTrend.Height - 7;
                 // Points are spread evenly across the width, 8 px in from each side, and rise at
                 // most 25 px above the bottom, scaled to the largest rate. With a width of 200 and
                 // 5 rates, the x step is (200-16)/4 = 46. The maximum is floored at 1 so an
                 // all-zero series does not divide by zero.
-                PointF[] points = youtubeViewRates.Select((rate, index) => new PointF(8 + (float)(youtubeTrend.Width - 16) * index / (youtubeViewRates.Length - 1), bottom - (float)rate / (float)horizontalMaximum * 25)).ToArray();
+                PointF[] points = youtubeViewRates.Select((rate, index) => new PointF(8 + (float)(youtubeTrend.Width - 16) * index / (youtubeViewRates.Length - 1), bottom - (float)rate / (float)highestRate * 25)).ToArray();
                 args.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
                 // The line is closed down to the bottom edge at both ends so the area under the
                 // curve can be filled.

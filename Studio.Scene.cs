@@ -12,16 +12,16 @@ internal sealed partial class Studio : Form {
     async Task Scene(Item selected) {
         Item item = selected ?? episodes.SelectedItem as Item;
         if (item == null) return;
-        using (var picture = new OpenFileDialog {
+        using (var picker = new OpenFileDialog {
                Filter = "Sahne fotoğrafları|*.jpg;*.jpeg;*.png;*.webp",
                Multiselect = true }) {
-            if (picture.ShowDialog() != DialogResult.OK) return;
+            if (picker.ShowDialog() != DialogResult.OK) return;
             // Twelve files and 17 MB in total are the limits; exceeding either rejects the whole
             // selection without reading any file.
-            if (picture.FileNames.Length > 12 || picture.FileNames.Sum(path => new FileInfo(path).Length) > 17 * 1024 * 1024) {
+            if (picker.FileNames.Length > 12 || picker.FileNames.Sum(path => new FileInfo(path).Length) > 17 * 1024 * 1024) {
                 status.Text = "En fazla 12 fotoğraf ve toplam 17 MB seç."; return;
             }
-            var files = picture.FileNames.Select(path => {
+            var files = picker.FileNames.Select(path => {
                 string ext = System.IO.Path.GetExtension(path).ToLowerInvariant();
                 // ".jpg" maps to "image/jpeg"; other extensions are used as they are, such as
                 // ".jpeg" giving "image/jpeg" and ".webp" "image/webp".

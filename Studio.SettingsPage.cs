@@ -156,8 +156,8 @@ internal sealed partial class Studio : Form
         foreach (var oldKey in new List<string>(shortcuts.Keys))
             if (oldKey.StartsWith("API Ayarları / ", StringComparison.Ordinal) || oldKey == "Sekme / API Ayarları")
             {
-                string scriptedKey = oldKey.Replace("API Ayarları", "Ayarlar");
-                if (!shortcuts.ContainsKey(scriptedKey)) shortcuts[scriptedKey] = shortcuts[oldKey];
+                string newKey = oldKey.Replace("API Ayarları", "Ayarlar");
+                if (!shortcuts.ContainsKey(newKey)) shortcuts[newKey] = shortcuts[oldKey];
                 shortcuts.Remove(oldKey);
             }
         // "Üretim / Ara" is moved to "Üretim / Ekle" under the same rule: an existing target is

@@ -107,14 +107,14 @@ internal sealed partial class Studio : Form
     }
 
     // After a logout the window forgets the YouTube client and the channel it showed.
-    void platformKeyClear()
+    void ClearPlatformKey()
     {
         youtubeConfigured = false;
         youtubeFingerprint = "";
     }
 
     // The view-rate line goes back to its empty default until the next overview arrives.
-    void DefaultYouTubeDuration()
+    void ResetYouTubeTrend()
     {
         youtubeViewRates = new double[0];
         youtubeTrend.Invalidate();

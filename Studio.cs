@@ -22,7 +22,7 @@ List<StudioButton>planProduceButtons=new List<StudioButton>();Label date=new Lab
 ComboBox key=new ComboBox{Width=225},series=new ComboBox{Width=240,MaxLength=100,AccessibleName="Konu adı"};Dictionary<string,Point>cloudLocations=new Dictionary<string,Point>();HashSet<string>selectedSeries=new HashSet<string>();Dictionary<string,Button>shortcutButtons=new Dictionary<string,Button>();Dictionary<string,Keys>shortcuts=new Dictionary<string,Keys>();TextBox apiValue=new TextBox{Width=280,UseSystemPasswordChar=true,BackColor=Surface,ForeColor=Ink};
 Label channel=new Label{Dock=DockStyle.Top,Height=44,Padding=new Padding(8)};
 System.Windows.Controls.MediaElement player=new System.Windows.Controls.MediaElement{LoadedBehavior=System.Windows.Controls.MediaState.Manual,UnloadedBehavior=System.Windows.Controls.MediaState.Close,Stretch=System.Windows.Media.Stretch.Uniform};
-System.Windows.Forms.Timer timer=new System.Windows.Forms.Timer{Interval=1600};string fingerprint="",displayed="",job="",GetLastStatus="";
+System.Windows.Forms.Timer timer=new System.Windows.Forms.Timer{Interval=1600};string fingerprint="",displayed="",job="",lastStatus="";
 Studio(){
 Text="Obronix Creative Studio";Icon=StudioIcon;StartPosition=FormStartPosition.CenterScreen;FormBorderStyle=FormBorderStyle.None;Size=new Size(1300,830);MinimumSize=new Size(830,560);Font=new Font("Segoe UI",10);BackColor=Canvas;ForeColor=Ink;
 Panel content=new Panel{Dock=DockStyle.Fill,BackColor=Canvas};content.Controls.Add(pages);content.Controls.Add(status);Controls.Add(content);
@@ -112,10 +112,10 @@ details.TextChanged+=delegate{transcriptText.Text=details.Text;};
 previewRow.Controls.Add(PreviewCard("Video metni",transcript),2,0);var actions=Bar(82);actions.Dock=DockStyle.Fill;actions.Margin=Padding.Empty;actions.BackColor=Color.FromArgb(24,27,34);
 actions.Padding=new Padding(8,8,8,5);videoTime.Resize+=delegate{videoTime.Invalidate();};FormClosed+=delegate{if(playerClock!=null)playerClock.Stop();if(player!=null){player.Stop();player.Source=null;}};
 var playerTips=new ToolTip();FormClosed+=delegate{playerTips.RemoveAll();};
-Func<string,PlayerGlyph,Action,PlayerIcon>pictureInPicture=delegate(string tip,PlayerGlyph glyph,Action pipClick){var pipIcon=new PlayerIcon(tip,glyph,true);pipIcon.Margin=new Padding(3,8,3,8);pipIcon.Click+=delegate{if(pipClick!=null)pipClick();};playerTips.SetToolTip(pipIcon,tip);return pipIcon;};
-PlayerIcon playToggle=pictureInPicture("Oynat",PlayerGlyph.Play,delegate(){if(previewPlaying)PausePreview();else LoadVideo(true);});
-PlayerIcon pause=pictureInPicture("Duraklat",PlayerGlyph.Pause,new Action(PausePreview));
-PlayerIcon restart=pictureInPicture("Başa dön",PlayerGlyph.Restart,new Action(delegate(){player.Position=TimeSpan.Zero;}));
+Func<string,PlayerGlyph,Action,PlayerIcon>createPlayerIcon=delegate(string tip,PlayerGlyph glyph,Action click){var icon=new PlayerIcon(tip,glyph,true);icon.Margin=new Padding(3,8,3,8);icon.Click+=delegate{if(click!=null)click();};playerTips.SetToolTip(icon,tip);return icon;};
+PlayerIcon playToggle=createPlayerIcon("Oynat",PlayerGlyph.Play,delegate(){if(previewPlaying)PausePreview();else LoadVideo(true);});
+PlayerIcon pause=createPlayerIcon("Duraklat",PlayerGlyph.Pause,new Action(PausePreview));
+PlayerIcon restart=createPlayerIcon("Başa dön",PlayerGlyph.Restart,new Action(delegate(){player.Position=TimeSpan.Zero;}));
 var playerMenu=new ContextMenuStrip();playerMenu.Items.Add("Duraklat",null,delegate(object sender,EventArgs args){PausePreview();});
 playerMenu.Items.Add("Başa dön",null,delegate(object sender,EventArgs args){player.Position=TimeSpan.Zero;});
 previewStage.ContextMenuStrip=playback.ContextMenuStrip=playerMenu;
@@ -125,9 +125,9 @@ player.MediaEnded+=delegate{PausePreview();};
 // paused clip can be reset. The update is skipped while controls are being changed
 // programmatically.
 playerClock.Tick+=delegate{if(updating)return;var playing=previewPlaying;playerMenu.Items[0].Enabled=playing;playerMenu.Items[1].Enabled=playing||player.NaturalDuration.HasTimeSpan;};
-var sound=pictureInPicture("Ses",PlayerGlyph.Sound,new Action(delegate(){previewMuted=!previewMuted;}));
+var sound=createPlayerIcon("Ses",PlayerGlyph.Sound,new Action(delegate(){previewMuted=!previewMuted;}));
 playback.Controls.Add(videoTime,2,0);
-var fullscreen=pictureInPicture("Tam ekran",PlayerGlyph.Fullscreen,new Action(delegate(){ToggleFullscreen(playerPanel);}));
+var fullscreen=createPlayerIcon("Tam ekran",PlayerGlyph.Fullscreen,new Action(delegate(){ToggleFullscreen(playerPanel);}));
 // Play, sound and fullscreen share the row with the time; pause and restart stay hidden beside it, reachable by shortcut and the context menu.
 foreach(var icon in new[]{playToggle,sound,fullscreen}){icon.Margin=Padding.Empty;icon.Dock=DockStyle.Fill;}playback.Controls.Add(playToggle,0,0);playback.Controls.Add(sound,1,0);playback.Controls.Add(fullscreen,3,0);pause.Visible=restart.Visible=false;controlsRow.Controls.AddRange(new Control[]{pause,restart});
 seekBar=seek;timeLabel=videoTime;playerClock.Tick+=delegate{playToggle.Playing=previewPlaying;sound.Muted=previewMuted;playToggle.Invalidate();sound.Invalidate();};playerClock.Start();
@@ -189,11 +189,11 @@ ActionButton(apiBody,"Kaydet",new Action(async delegate(){await Save(key.Text,ap
 ActionButton(apiBody,"Kaldır",new Action(async delegate(){if(MessageBox.Show("Seçili API ayarı kaldırılsın mı?","Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;await Save(key.Text,"");}));
 ActionButton(apiBody,".env’yi Oku",new Action(async delegate(){await Load();}));
 ActionButton(apiBody,"API’leri Kontrol Et",new Action(async delegate(){if(await Check())await Refresh();}));
-var sepet=Bar(46);ActionButton(sepet,"Google ile Oturum Aç",new Action(async delegate(){await Login("google");await Load();}));
-ActionButton(sepet,"Google Cloud Ayarları",new Action(delegate(){Open("https://console.cloud.google.com/apis/credentials");}));
+var connectionBar=Bar(46);ActionButton(connectionBar,"Google ile Oturum Aç",new Action(async delegate(){await Login("google");await Load();}));
+ActionButton(connectionBar,"Google Cloud Ayarları",new Action(delegate(){Open("https://console.cloud.google.com/apis/credentials");}));
 // Local media state and platform keys are cleared only when the logout command reports success;
 // otherwise the existing connection is kept.
-ActionButton(sepet,"Bağlantıyı Kaldır",new Action(async delegate(){if(MessageBox.Show("CapCut dosya bağlantısı silinsin mi?","Bağlantıyı Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;if(await Command("logout",new string[0])){StudioMedia.clear();platformKeyClear();await Load();DefaultYouTubeDuration();}}));
+ActionButton(connectionBar,"Bağlantıyı Kaldır",new Action(async delegate(){if(MessageBox.Show("CapCut dosya bağlantısı silinsin mi?","Bağlantıyı Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;if(await Command("logout",new string[0])){StudioMedia.clear();ClearPlatformKey();await Load();ResetYouTubeTrend();}}));
 var apiStatuses=new TableLayoutPanel{Dock=DockStyle.Top,ColumnCount=4,RowCount=1,Height=58};
 apiStatuses.RowStyles.Add(new RowStyle(SizeType.Percent,100));
 var apiLabels=new Label[]{openAiText,elevenText,pixabayText,channel};
@@ -217,8 +217,8 @@ using(var ridge=new Pen(Color.FromArgb(90,0,0,0),1))args.Graphics.DrawEllipse(ri
 }
 envText.Height=25;envText.Padding=new Padding(6,0,0,0);envText.TextAlign=ContentAlignment.MiddleLeft;
 key.Width=174;apiValue.Width=186;apiValue.BackColor=CorelCanvas;apiValue.ForeColor=Ink;
-foreach(Button buttonItem in apiBody.Controls.OfType<Button>().Concat(sepet.Controls.OfType<Button>()))buttonItem.MinimumSize=new Size(60,27);
-apiCard.Controls.Add(sepet);
+foreach(Button buttonItem in apiBody.Controls.OfType<Button>().Concat(connectionBar.Controls.OfType<Button>()))buttonItem.MinimumSize=new Size(60,27);
+apiCard.Controls.Add(connectionBar);
 apiCard.Controls.Add(apiStatuses);
 apiCard.Controls.Add(envText);
 apiCard.Controls.Add(apiBody);
@@ -227,9 +227,9 @@ foreach(Control c in apiCard.Controls)c.BackColor=c is FlowLayoutPanel?Surface:C
 apiBody.BackColor=Color.Transparent;
 foreach(StudioButton b in apiBody.Controls.OfType<StudioButton>())b.UseParentBackground=true;
 FitToolbar(apiBody,null);
-sepet.BackColor=Color.Transparent;
-foreach(StudioButton b in sepet.Controls.OfType<StudioButton>())b.UseParentBackground=true;
-FitToolbar(sepet,null);
+connectionBar.BackColor=Color.Transparent;
+foreach(StudioButton b in connectionBar.Controls.OfType<StudioButton>())b.UseParentBackground=true;
+FitToolbar(connectionBar,null);
 // The card height is the sum of its docked children plus padding and margin, but the row never
 // shrinks below 260 pixels.
 Action sizeApiCard=delegate(){int height=apiCard.Padding.Vertical+apiCard.Margin.Vertical;foreach(Control control in apiCard.Controls)height+=control.Height;settingsTop.Height=Math.Max(260,height);};
@@ -243,7 +243,7 @@ apiStatuses.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args)
 // Repaint when the text changes, because the dot colour depends on it.
 foreach(Label statusChanged in apiLabels)statusChanged.TextChanged+=new EventHandler(delegate(object sender,EventArgs args){((Control)sender).Invalidate();});
 apiBody.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
-sepet.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
+connectionBar.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
 // Long status text makes the status row grow to the tallest wrapped text, and the card with it.
 foreach(Label statusText in apiLabels)statusText.TextChanged+=delegate{apiStatuses.Height=Math.Max(58,apiLabels.Max(label=>TextRenderer.MeasureText(label.Text,label.Font,new Size(Math.Max(1,label.Width-label.Padding.Horizontal),0),TextFormatFlags.WordBreak).Height+label.Padding.Vertical+13));sizeApiCard();};
 fitStatusCards();
