@@ -208,9 +208,9 @@ internal sealed partial class Studio : Form {
             throw new InvalidOperationException("Preview total count failed.");
         BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
         var processCmdKey = typeof(PreviewList).GetMethod("ProcessCmdKey", flags);
-        // 0x100 is the key-down message and 65 is the key code for A. ProcessCmdKey is reached
+        // 0x100 is the key-down message. ProcessCmdKey is reached
         // through reflection because it is not public.
-        Message ctrlA = Message.Create(videos.Handle, 0x100, (IntPtr)65, IntPtr.Zero);
+        Message ctrlA = Message.Create(videos.Handle, 0x100, (IntPtr)Keys.A, IntPtr.Zero);
         if (!(bool)processCmdKey.Invoke(videos, new object[] { ctrlA, Keys.A | Keys.Control }) || videos.CheckedItems.Count != 1)
             throw new InvalidOperationException("Ctrl+A did not check all entries.");
         if (previewCount.Text != "Seçilen 1/1")
@@ -236,7 +236,7 @@ internal sealed partial class Studio : Form {
                 || playerButtons.Any(icon => !icon.Parent.ClientRectangle.Contains(icon.Bounds) || icon.Width < 10 || icon.Height < 20))
             throw new InvalidOperationException("Player controls must fit on one row. " +
                 string.Join(" | ", playerButtons.Select(icon => icon.Bounds + " in " + icon.Parent.ClientRectangle)));
-        Message escape = Message.Create(videos.Handle, 0x100, (IntPtr)27, IntPtr.Zero);
+        Message escape = Message.Create(videos.Handle, 0x100, (IntPtr)Keys.Escape, IntPtr.Zero);
         if (!(bool)processCmdKey.Invoke(videos, new object[] { escape, Keys.Escape }) || videos.CheckedItems.Count != 0 || selection.Count != 0)
             throw new InvalidOperationException("Escape did not clear the checked entries.");
         string shortcutName = "Sekme / " + tabButtons[2].Text;
@@ -244,7 +244,7 @@ internal sealed partial class Studio : Form {
         // The shortcut map is round-tripped through the serializer so it goes through the same
         // deserialising path as saved settings. The real map is restored afterwards.
         shortcuts = json.Deserialize<Dictionary<string, Keys>>(json.Serialize(new Dictionary<string, Keys> { { shortcutName, Keys.K } }));
-        Message shortcutKey = Message.Create(this.Handle, 0x100, (IntPtr)75, IntPtr.Zero);
+        Message shortcutKey = Message.Create(Handle, 0x100, (IntPtr)Keys.K, IntPtr.Zero);
         // Plain K must not switch tabs, while Ctrl+K must switch to the third tab.
         ProcessCmdKey(ref shortcutKey, Keys.K);
         if (currentPage != 1 || !ProcessCmdKey(ref shortcutKey, Keys.K | Keys.Control) || currentPage != 2 ||
