@@ -304,15 +304,13 @@ internal sealed partial class Studio : Form
         public int? Progress { get; private set; }
 
         /// <summary>
-        /// Only a change in both null state and value triggers a repaint. Comparing the defaults
-        /// alone would treat null and 0 as equal.
+        /// A change in either the null state or the value triggers a repaint. Comparing the
+        /// defaults alone would treat null and 0 as equal.
         /// </summary>
         public void SetProgress(int? value)
         {
-            int? current = Progress;
-            int? replacement = value;
-            if (current.GetValueOrDefault() == replacement.GetValueOrDefault() &&
-                current.HasValue == replacement.HasValue)
+            if (Progress.GetValueOrDefault() == value.GetValueOrDefault() &&
+                Progress.HasValue == value.HasValue)
                 return;
             Progress = value;
             Invalidate();
