@@ -1,13 +1,10 @@
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
-using System.Web.Script.Serialization;
 
 internal sealed partial class Studio : Form
 {

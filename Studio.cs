@@ -1,4 +1,4 @@
-using System;using System.IO;using System.Text;using System.Drawing;using System.Drawing.Drawing2D;using System.Diagnostics;using System.Reflection;using System.Linq;using System.Threading.Tasks;using System.Windows.Forms;using System.Windows.Forms.Integration;using System.Runtime.InteropServices;using System.Runtime.CompilerServices;using System.Collections.Generic;using System.Web.Script.Serialization;using System.Media;
+using System;using System.IO;using System.Drawing;using System.Drawing.Drawing2D;using System.Linq;using System.Threading.Tasks;using System.Windows.Forms;using System.Windows.Forms.Integration;using System.Collections.Generic;using System.Web.Script.Serialization;
 sealed partial class Studio:Form{
 string root=StudioProfile.Root;
 /// <summary>
@@ -28,7 +28,7 @@ Text="Obronix Creative Studio";Icon=StudioIcon;StartPosition=FormStartPosition.C
 Panel content=new Panel{Dock=DockStyle.Fill,BackColor=Canvas};content.Controls.Add(pages);content.Controls.Add(status);Controls.Add(content);
 // The sidebar always stays a quarter of the client width. At the initial 1300-pixel form this
 // gives roughly 325 pixels, and the handler recomputes it on every resize.
-var sidebarPanel=new System.Windows.Forms.Panel();sidebarPanel.Dock=DockStyle.Left;Panel sidebar=sidebarPanel;sidebarPanel.Width=ClientSize.Width/4;sidebarPanel.BackColor=Canvas;ClientSizeChanged+=delegate{sidebarPanel.Width=ClientSize.Width/4;};sidebar.Controls.Add(navigation);Controls.Add(sidebar);
+var sidebar=new Panel{Dock=DockStyle.Left,Width=ClientSize.Width/4,BackColor=Canvas};ClientSizeChanged+=delegate{sidebar.Width=ClientSize.Width/4;};sidebar.Controls.Add(navigation);Controls.Add(sidebar);
 var head=new GradientSurface(Color.FromArgb(77,21,40),Color.FromArgb(32,18,27),true){Dock=DockStyle.Top,Height=46,Padding=new Padding(14,0,12,0),BackColor=HeaderRed};
 var brand=new Label{Dock=DockStyle.Fill,Padding=new Padding(35,0,10,0),Text=Text,ForeColor=Ink,AutoEllipsis=true,UseMnemonic=false,TextAlign=ContentAlignment.MiddleLeft,Font=new Font("Segoe UI",12,FontStyle.Bold)};
 brand.Paint+=delegate(object sender,PaintEventArgs args){var icon=Icon;if(icon==null)return;using(var image=icon.ToBitmap())args.Graphics.DrawImage(image,8,(brand.Height-24)/2,24,24);};
@@ -52,17 +52,15 @@ var footer=new GradientSurface(Color.FromArgb(32,18,27),Color.FromArgb(77,21,40)
 var work=Page("Üretim");var previewPage=Page("Önizle ve Yayınla");
 var previewRow=new TableLayoutPanel{Dock=DockStyle.Fill,ColumnCount=3,RowCount=1,BackColor=Canvas};previewRow.ColumnStyles.Add(new ColumnStyle(SizeType.Percent,31));previewRow.ColumnStyles.Add(new ColumnStyle(SizeType.Percent,31));previewRow.ColumnStyles.Add(new ColumnStyle(SizeType.Percent,38));
 episodes.BackColor=notes.BackColor=videos.BackColor=details.BackColor=Surface;episodes.ForeColor=notes.ForeColor=videos.ForeColor=details.ForeColor=Ink;
-PreviewList previewList=videos;TextBox previewDetails=details;
-previewList.BorderStyle=previewDetails.BorderStyle=BorderStyle.None;
-ColumnHeader titleColumn=videos.Columns.Add("Başlık");
+videos.BorderStyle=details.BorderStyle=BorderStyle.None;
+videos.Columns.Add("Başlık");
 videos.Resize+=delegate{UpdateTitleColumnWidth();};
 // Small and large views share one ImageList, so a zoom that rebuilds it resizes both the list and
 // icon views together.
 int iconSize=48;Action applyIconSize=delegate{videos.LargeImageList=new ImageList{ImageSize=new Size(iconSize,iconSize),ColorDepth=ColorDepth.Depth32Bit};videos.SmallImageList=videos.LargeImageList;};
 applyIconSize();
-PreviewList previewEvents=videos;
-previewEvents.SelectAll=delegate(){SetPreviewChecks(true);};
-previewEvents.ClearSelection=delegate(){SetPreviewChecks(false);};
+videos.SelectAll=delegate(){SetPreviewChecks(true);};
+videos.ClearSelection=delegate(){SetPreviewChecks(false);};
 videos.ZoomIcons=delegate(int wheel){ZoomPreviewIcons(wheel);};
 FormClosed+=delegate{videos.LargeImageList.Dispose();};
 Panel previewStage=new Panel{Dock=DockStyle.Fill,BackColor=Color.FromArgb(16,19,27)};
@@ -87,10 +85,10 @@ playerClock.Tick+=async delegate{if(updating||seekBar==null||timeLabel==null||!p
 playerClock.Tick+=delegate{player.IsMuted=previewMuted;};
 Shown+=delegate{ShowRedPreviewLine(false);};FormClosed+=delegate{playerClock.Stop();player.Stop();player.Source=null;StopSoundEffect();StopSilenceAudio();};
 var left=new Panel{Dock=DockStyle.Fill};var tools=Bar(38);
-var list=ActionButton(tools,"Liste",delegate(){videos.View=View.Details;});var grid=ActionButton(tools,"Simge",delegate(){videos.View=View.LargeIcon;});
-((StudioButton)list).ViewModeIcon=1;((StudioButton)grid).ViewModeIcon=2;
-StudioButton compactList=(StudioButton)list,compactGrid=(StudioButton)grid;compactList.MinimumSize=compactGrid.MinimumSize=new Size(34,26);compactList.AutoSize=compactGrid.AutoSize=false;compactList.Size=compactGrid.Size=new Size(34,26);
-var viewTips=new ToolTip();viewTips.SetToolTip(compactList,"Liste görünümü");viewTips.SetToolTip(compactGrid,"Simge görünümü");
+var list=(StudioButton)ActionButton(tools,"Liste",delegate(){videos.View=View.Details;});var grid=(StudioButton)ActionButton(tools,"Simge",delegate(){videos.View=View.LargeIcon;});
+list.ViewModeIcon=1;grid.ViewModeIcon=2;
+list.MinimumSize=grid.MinimumSize=new Size(34,26);list.AutoSize=grid.AutoSize=false;list.Size=grid.Size=new Size(34,26);
+var viewTips=new ToolTip();viewTips.SetToolTip(list,"Liste görünümü");viewTips.SetToolTip(grid,"Simge görünümü");
 FormClosed+=delegate{if(viewTips!=null){viewTips.Dispose();viewTips=null;}};
 var listSurface=new Panel{Dock=DockStyle.Fill,BackColor=Surface};
 var redScroll=new PreviewScrollLine(videos);
@@ -114,8 +112,8 @@ actions.Padding=new Padding(8,8,8,5);videoTime.Resize+=delegate{videoTime.Invali
 var playerTips=new ToolTip();FormClosed+=delegate{playerTips.RemoveAll();};
 Func<string,PlayerGlyph,Action,PlayerIcon>createPlayerIcon=delegate(string tip,PlayerGlyph glyph,Action click){var icon=new PlayerIcon(tip,glyph,true);icon.Margin=new Padding(3,8,3,8);icon.Click+=delegate{if(click!=null)click();};playerTips.SetToolTip(icon,tip);return icon;};
 PlayerIcon playToggle=createPlayerIcon("Oynat",PlayerGlyph.Play,delegate(){if(previewPlaying)PausePreview();else LoadVideo(true);});
-PlayerIcon pause=createPlayerIcon("Duraklat",PlayerGlyph.Pause,new Action(PausePreview));
-PlayerIcon restart=createPlayerIcon("Başa dön",PlayerGlyph.Restart,new Action(delegate(){player.Position=TimeSpan.Zero;}));
+PlayerIcon pause=createPlayerIcon("Duraklat",PlayerGlyph.Pause,PausePreview);
+PlayerIcon restart=createPlayerIcon("Başa dön",PlayerGlyph.Restart,delegate(){player.Position=TimeSpan.Zero;});
 var playerMenu=new ContextMenuStrip();playerMenu.Items.Add("Duraklat",null,delegate(object sender,EventArgs args){PausePreview();});
 playerMenu.Items.Add("Başa dön",null,delegate(object sender,EventArgs args){player.Position=TimeSpan.Zero;});
 previewStage.ContextMenuStrip=playback.ContextMenuStrip=playerMenu;
@@ -125,16 +123,16 @@ player.MediaEnded+=delegate{PausePreview();};
 // paused clip can be reset. The update is skipped while controls are being changed
 // programmatically.
 playerClock.Tick+=delegate{if(updating)return;var playing=previewPlaying;playerMenu.Items[0].Enabled=playing;playerMenu.Items[1].Enabled=playing||player.NaturalDuration.HasTimeSpan;};
-var sound=createPlayerIcon("Ses",PlayerGlyph.Sound,new Action(delegate(){previewMuted=!previewMuted;}));
+var sound=createPlayerIcon("Ses",PlayerGlyph.Sound,delegate(){previewMuted=!previewMuted;});
 playback.Controls.Add(videoTime,2,0);
-var fullscreen=createPlayerIcon("Tam ekran",PlayerGlyph.Fullscreen,new Action(delegate(){ToggleFullscreen(playerPanel);}));
+var fullscreen=createPlayerIcon("Tam ekran",PlayerGlyph.Fullscreen,delegate(){ToggleFullscreen(playerPanel);});
 // Play, sound and fullscreen share the row with the time; pause and restart stay hidden beside it, reachable by shortcut and the context menu.
 foreach(var icon in new[]{playToggle,sound,fullscreen}){icon.Margin=Padding.Empty;icon.Dock=DockStyle.Fill;}playback.Controls.Add(playToggle,0,0);playback.Controls.Add(sound,1,0);playback.Controls.Add(fullscreen,3,0);pause.Visible=restart.Visible=false;controlsRow.Controls.AddRange(new Control[]{pause,restart});
 seekBar=seek;timeLabel=videoTime;playerClock.Tick+=delegate{playToggle.Playing=previewPlaying;sound.Muted=previewMuted;playToggle.Invalidate();sound.Invalidate();};playerClock.Start();
-ActionButton(actions,"CapCut dosyaları",new Action(OpenAssets));
+ActionButton(actions,"CapCut dosyaları",OpenAssets);
 ActionButton(actions,"CapCut MP4 yükle",async delegate(){try{if(!File.Exists(Path.Combine(Setting(StudioSettings.Ffmpeg),"file-manager-tool.exe")))throw new InvalidOperationException("CapCut MP4 yükleme bileşeni bulunamadı.");if(String.IsNullOrWhiteSpace(StudioMedia.token))throw new InvalidOperationException("Sosyal medya bağlantısı artık kişisel CapCut kimliği kullanmadan çalışır. CapCut API temel bilgileriyle bağlanıp aynı laptop CapCut'iyle eşleştirdikten sonra kullanın.");SetStudioStatus("CapCut MP4 yükleme özelliği geçici olarak kapatıldı.");}catch(Exception error){SetStudioStatus("CapCut MP4 yüklenemedi. "+Problem(error));}});
 ActionButton(actions,"Yeniden Oluştur",async delegate(){try{await StartCommand("prepare",videos.SelectedIndices.Count==1?((Item)videos.SelectedItems[0].Tag).Id:"","Yeniden oluşturuluyor");}catch(Exception error){SetStudioStatus("Yeniden oluşturulamadı. "+Problem(error)+" İnternet bağlantısı ve API kotanı kontrol et.");}});
-ActionButton(actions,"YouTube Studio",new Action(OpenStudio));
+ActionButton(actions,"YouTube Studio",OpenStudio);
 ActionButton(actions,"Hepsini Seç",delegate(){SetPreviewChecks(true);});
 ActionButton(actions,"Seçimi Kaldır",delegate(){SetPreviewChecks(false);});
 ActionButton(actions,"Sil",async delegate(){await Delete();});
@@ -184,16 +182,16 @@ var settingsTop=new TableLayoutPanel{Dock=DockStyle.Top,ColumnCount=2,RowCount=1
 var apiCard=new StudioCard{Dock=DockStyle.Fill,Gradient=true,Padding=new Padding(12,8,12,9),Margin=new Padding(0,0,5,0)};settingsTop.Controls.Add(apiCard,0,0);
 settings.Controls.Add(settingsTop);
 var apiBody=Bar(85);key.Items.AddRange(new object[]{"OPENAI_API_KEY","OPENAI_MODEL","PIXABAY_API_KEY","PEXELS_API_KEY","GEMINI_API_KEY","ELEVENLABS_API_KEY","ELEVENLABS_VOICE_ID","FFMPEG","FFPROBE"});key.Text="OPENAI_API_KEY";apiBody.Controls.Add(key);apiBody.Controls.Add(apiValue);
-ActionButton(apiBody,"Kaydet",new Action(async delegate(){await Save(key.Text,apiValue.Text);}));
+ActionButton(apiBody,"Kaydet",async delegate(){await Save(key.Text,apiValue.Text);});
 // Saving an empty value is how a key is removed, and this happens only after the user confirms.
-ActionButton(apiBody,"Kaldır",new Action(async delegate(){if(MessageBox.Show("Seçili API ayarı kaldırılsın mı?","Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;await Save(key.Text,"");}));
-ActionButton(apiBody,".env’yi Oku",new Action(async delegate(){await Load();}));
-ActionButton(apiBody,"API’leri Kontrol Et",new Action(async delegate(){if(await Check())await Refresh();}));
-var connectionBar=Bar(46);ActionButton(connectionBar,"Google ile Oturum Aç",new Action(async delegate(){await Login("google");await Load();}));
-ActionButton(connectionBar,"Google Cloud Ayarları",new Action(delegate(){Open("https://console.cloud.google.com/apis/credentials");}));
+ActionButton(apiBody,"Kaldır",async delegate(){if(MessageBox.Show("Seçili API ayarı kaldırılsın mı?","Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;await Save(key.Text,"");});
+ActionButton(apiBody,".env’yi Oku",async delegate(){await Load();});
+ActionButton(apiBody,"API’leri Kontrol Et",async delegate(){if(await Check())await Refresh();});
+var connectionBar=Bar(46);ActionButton(connectionBar,"Google ile Oturum Aç",async delegate(){await Login("google");await Load();});
+ActionButton(connectionBar,"Google Cloud Ayarları",delegate(){Open("https://console.cloud.google.com/apis/credentials");});
 // Local media state and platform keys are cleared only when the logout command reports success;
 // otherwise the existing connection is kept.
-ActionButton(connectionBar,"Bağlantıyı Kaldır",new Action(async delegate(){if(MessageBox.Show("CapCut dosya bağlantısı silinsin mi?","Bağlantıyı Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;if(await Command("logout",new string[0])){StudioMedia.clear();ClearPlatformKey();await Load();ResetYouTubeTrend();}}));
+ActionButton(connectionBar,"Bağlantıyı Kaldır",async delegate(){if(MessageBox.Show("CapCut dosya bağlantısı silinsin mi?","Bağlantıyı Kaldır",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)!=DialogResult.OK)return;if(await Command("logout",new string[0])){StudioMedia.clear();ClearPlatformKey();await Load();ResetYouTubeTrend();}});
 var apiStatuses=new TableLayoutPanel{Dock=DockStyle.Top,ColumnCount=4,RowCount=1,Height=58};
 apiStatuses.RowStyles.Add(new RowStyle(SizeType.Percent,100));
 var apiLabels=new Label[]{openAiText,elevenText,pixabayText,channel};
@@ -239,11 +237,11 @@ var fittingStatusCards=false;Action fitStatusCards=delegate(){
 if(fittingStatusCards||apiStatuses.ColumnStyles.Count==0)return;fittingStatusCards=true;
 foreach(ColumnStyle column in apiStatuses.ColumnStyles)column.Width=100/apiStatuses.ColumnStyles.Count;
 fittingStatusCards=false;};
-apiStatuses.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){fitStatusCards();});
+apiStatuses.SizeChanged+=delegate(object sender,EventArgs args){fitStatusCards();};
 // Repaint when the text changes, because the dot colour depends on it.
-foreach(Label statusChanged in apiLabels)statusChanged.TextChanged+=new EventHandler(delegate(object sender,EventArgs args){((Control)sender).Invalidate();});
-apiBody.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
-connectionBar.SizeChanged+=new EventHandler(delegate(object sender,EventArgs args){sizeApiCard();});
+foreach(Label statusChanged in apiLabels)statusChanged.TextChanged+=delegate(object sender,EventArgs args){((Control)sender).Invalidate();};
+apiBody.SizeChanged+=delegate(object sender,EventArgs args){sizeApiCard();};
+connectionBar.SizeChanged+=delegate(object sender,EventArgs args){sizeApiCard();};
 // Long status text makes the status row grow to the tallest wrapped text, and the card with it.
 foreach(Label statusText in apiLabels)statusText.TextChanged+=delegate{apiStatuses.Height=Math.Max(58,apiLabels.Max(label=>TextRenderer.MeasureText(label.Text,label.Font,new Size(Math.Max(1,label.Width-label.Padding.Horizontal),0),TextFormatFlags.WordBreak).Height+label.Padding.Vertical+13));sizeApiCard();};
 fitStatusCards();
