@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using System.Windows.Forms.VisualStyles;
 
 internal sealed partial class Studio : Form {
     // Files are located relative to the folder the executable lives in.
@@ -186,9 +187,9 @@ internal sealed partial class Studio : Form {
                 Rectangle row = GetItemRectangle(index);
                 if(row.Top >= ClientSize.Height) break;
                 if(index == SelectedIndex) using(SolidBrush glass = new SolidBrush(Color.FromArgb(120, 29, 105, 210))) e.Graphics.FillRectangle(glass, row);
-                System.Windows.Forms.VisualStyles.CheckBoxState state = GetItemChecked(index) ?
-                    System.Windows.Forms.VisualStyles.CheckBoxState.CheckedNormal :
-                    System.Windows.Forms.VisualStyles.CheckBoxState.UncheckedNormal;
+                CheckBoxState state = GetItemChecked(index) ?
+                    CheckBoxState.CheckedNormal :
+                    CheckBoxState.UncheckedNormal;
                 Size glyph = CheckBoxRenderer.GetGlyphSize(e.Graphics, state);
                 CheckBoxRenderer.DrawCheckBox(e.Graphics, new Point(row.Left + 1, row.Top + (row.Height - glyph.Height) / 2), state);
                 // The text starts 7 pixels right of the check glyph and is trimmed to one line
@@ -209,7 +210,7 @@ internal sealed partial class Studio : Form {
                 if(index >= 0) {
                     Rectangle item = GetItemRectangle(index);
                     using(Graphics g = CreateGraphics()){
-                        Size glyph = CheckBoxRenderer.GetGlyphSize(g, System.Windows.Forms.VisualStyles.CheckBoxState.UncheckedNormal);
+                        Size glyph = CheckBoxRenderer.GetGlyphSize(g, CheckBoxState.UncheckedNormal);
                         // Uses the same glyph position as OnPaint, so the hit area matches the
                         // drawn box. Only a click inside it reaches the base class and toggles.
                         Rectangle checkBox = new Rectangle(item.Left + 1, item.Top + (item.Height - glyph.Height) / 2, glyph.Width, glyph.Height);

@@ -22,7 +22,7 @@ internal sealed partial class Studio : Form {
                 status.Text = "En fazla 12 fotoğraf ve toplam 17 MB seç."; return;
             }
             var files = picker.FileNames.Select(path => {
-                string ext = System.IO.Path.GetExtension(path).ToLowerInvariant();
+                string ext = Path.GetExtension(path).ToLowerInvariant();
                 // ".jpg" maps to "image/jpeg"; other extensions are used as they are, such as
                 // ".jpeg" giving "image/jpeg" and ".webp" "image/webp".
                 return new Dictionary<string, object>{ {"type","image/"+(ext==".jpg"?"jpeg":ext.Substring(1))}, {"bytes",Convert.ToBase64String(File.ReadAllBytes(path))} };

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -89,7 +90,7 @@ internal sealed partial class Studio : Form
 
     static void DrawSocialIcon(Graphics graphics, string platform, int y)
     {
-        graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+        graphics.SmoothingMode = SmoothingMode.AntiAlias;
         if (platform == "YouTube")
         {
             using (var path = Rounded(new Rectangle(1, y + 2, 18, 12), 5))
