@@ -30,12 +30,12 @@ internal sealed partial class Studio : Form
         status = status.Replace("\n", " · ");
         // Green means connected, or a YouTube status with text after the platform prefix.
         if (status.EndsWith(" · Bağlandı", StringComparison.Ordinal) || (status.StartsWith("YouTube · ", StringComparison.Ordinal) && status.Length > "YouTube · ".Length))
-            return Color.FromArgb(76, 218, 86);
+            return StudioStatusGreen;
         // Grey means checking, or a platform with nothing after it, or no status at all;
         // everything else is red.
         if (status.Contains("Kontrol ediliyor") || status.EndsWith(" · ", StringComparison.Ordinal) || status.Length == 0)
             return Color.FromArgb(158, 166, 178);
-        return Color.FromArgb(247, 76, 99);
+        return StudioStatusRed;
     }
 
     void InstallSupportCard(TableLayoutPanel top, Action updateTopHeight)
