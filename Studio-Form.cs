@@ -31,7 +31,7 @@ internal sealed partial class Studio : Form {
  void ToggleFullscreen(Panel playerPanel){
   var currentForm=playerPanel.FindForm();
   // While fullscreen, the panel's form is the borderless dialog, so a second toggle only closes it
-  // and the finally above restores the panel.
+  // and the finally below restores the panel.
   if(!ReferenceEquals(currentForm,this)){
    currentForm.Close();
    return;
@@ -141,9 +141,7 @@ internal sealed partial class Studio : Form {
    if(line!=null)ffmpeg=line.TrimStart().Substring(7).Trim().Trim('"','\'');
   }
   var path=!string.IsNullOrWhiteSpace(ffmpeg)?ffmpeg:(File.Exists(packagedFFmpeg)?packagedFFmpeg:"ffmpeg.exe");
-  var fullArguments="-nostdin -v error -ss 0.7 -i \""+filename+"\" -frames:v 1 -vf scale=112:112:force_original_aspect_ratio=decrease,pad=112:112:(ow-iw)/2:(oh-ih)/2:0x1d2025 -f image2pipe -vcodec png pipe:1";
-  var startInfo=new ProcessStartInfo(){FileName=path,WorkingDirectory=root,UseShellExecute=false,CreateNoWindow=true,RedirectStandardOutput=true};
-  startInfo.Arguments=fullArguments;
+  var startInfo=new ProcessStartInfo(){FileName=path,Arguments="-nostdin -v error -ss 0.7 -i \""+filename+"\" -frames:v 1 -vf scale=112:112:force_original_aspect_ratio=decrease,pad=112:112:(ow-iw)/2:(oh-ih)/2:0x1d2025 -f image2pipe -vcodec png pipe:1",WorkingDirectory=root,UseShellExecute=false,CreateNoWindow=true,RedirectStandardOutput=true};
   // Standard output is copied asynchronously before waiting, so a full pipe cannot stall ffmpeg
   // while this method waits for it to exit. After 7000 ms the process is killed and no thumbnail
   // is returned. A nonzero exit or an empty output also gives null.
