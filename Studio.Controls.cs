@@ -37,7 +37,7 @@ internal sealed partial class Studio : Form {
             public uint Page;
             public int Position, TrackPosition;
         }
-        [DllImport("user32.dll", EntryPoint = "GetScrollInfo")]
+        [DllImport("user32.dll")]
         static extern bool GetScrollInfo(IntPtr window, int bar, ref ScrollInfo info);
         [DllImport("user32.dll", EntryPoint = "SendMessageW")]
         static extern IntPtr ScrollMessage(IntPtr window, int message, IntPtr horizontal, IntPtr vertical);
